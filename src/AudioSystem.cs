@@ -23,6 +23,8 @@ public class AudioSystem : MonoBehaviour
         // The static music methods read instance.musicAS without a null check, so they need an
         // AudioSystem in the scene.
         instance = this;
+        Init();
+        PlayMusic();
     }
 
     void OnDestroy()

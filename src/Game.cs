@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using com.vector;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public class Game : MonoBehaviour
