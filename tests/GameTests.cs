@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -77,7 +78,7 @@ public class GameTests
         Until(() => first.transform.parent == scene.game.baseBlock.transform, 5);
         Assert.Equal(Res.bkgColor[scene.game.curTheme], Camera.main.backgroundColor);
         // Five blocks to start with: a sixth comes only if catches give them back.
-        var seen = new System.Collections.Generic.HashSet<MoveBlock>();
+        var seen = new HashSet<MoveBlock>();
         Until(() => { seen.UnionWith(scene.Falling()); return seen.Count > 5; }, 30);
         Assert.True(scene.Tower() > 1);
     }
@@ -87,7 +88,7 @@ public class GameTests
     {
         scene.Run("idle");
         scene.game.baseBlock.gameObject.layer = 0; // nothing is caught
-        var seen = new System.Collections.Generic.HashSet<MoveBlock>();
+        var seen = new HashSet<MoveBlock>();
         Until(() => { seen.UnionWith(scene.Falling()); return seen.Count > 5; }, 40);
         Assert.Equal(0, scene.Tower());
     }
@@ -156,7 +157,7 @@ public class GameTests
     }
 
     [Fact]
-    public void NewLevel_Adds15_Then12_GrowingBy1_CappedAt15()
+    public void NewLevel_Adds15_Then12_GrowingBy1_CappedAt15_AndBlocksComeFaster()
     {
         Play();
         foreach (int add in new[] { 12, 13, 14, 15, 15 })
@@ -165,6 +166,11 @@ public class GameTests
             scene.game.NewLevel();
             Assert.Equal(before + add, int.Parse(Waiting));
         }
+        // Level 6: a block every 3 - 0.6 s.
+        var seen = new HashSet<MoveBlock>();
+        var times = new List<float>();
+        Until(() => { foreach (MoveBlock b in scene.Falling()) if (seen.Add(b)) times.Add(Time.time); return times.Count == 2; }, 10);
+        Assert.Equal(2.4f, times[1] - times[0], 1);
     }
 
     [Fact]

@@ -47,10 +47,10 @@ namespace UnityEngine
     {
         static int[] ignored = new int[32];
 
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        public static void IgnoreLayerCollision(int layer1, int layer2)
         {
-            ignored[layer1] = ignore ? ignored[layer1] | 1 << layer2 : ignored[layer1] & ~(1 << layer2);
-            ignored[layer2] = ignore ? ignored[layer2] | 1 << layer1 : ignored[layer2] & ~(1 << layer1);
+            ignored[layer1] |= 1 << layer2;
+            ignored[layer2] |= 1 << layer1;
         }
 
         internal static void Step(float dt)
