@@ -13,15 +13,14 @@ namespace UnityEngine
         public float orthographicSize = 5;
         public Color backgroundColor;
         public RenderTexture targetTexture;
-        float? fixedAspect;
 
         public static Camera main => FindObjectOfType<Camera>();
 
-        public float aspect { get => fixedAspect ?? (float)Screen.width / Screen.height; set => fixedAspect = value; }
+        // Nothing sets the aspect, so it is always the screen's and there is nothing to reset.
+        public float aspect => (float)Screen.width / Screen.height;
 
         public void ResetAspect()
         {
-            fixedAspect = null;
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 p)
