@@ -136,6 +136,10 @@ public class EndPanel : BasePanel
         List<Camera> cams = new List<Camera>();
         cams.Add(Camera.main);
 
+        // The last round's capture is released before this one replaces it.
+        if (cacheImg != null)
+            Destroy(cacheImg);
+
         if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
         {
             cacheImg = Utils.CaptureScreenshot(cams,
@@ -262,10 +266,10 @@ public class EndPanel : BasePanel
             if (Application.platform == RuntimePlatform.IPhonePlayer)
                 cid = EndPanel.iOSLeaderboard;
             float vs = float.Parse(Storage.ReadConfig(EndPanel.iOSLeaderboard, "-1.0"));
-            // The stored best is sent again before the board opens. It is skipped when nothing is
-            // stored (-1).
+            // The stored best is sent again before the board opens, in tenths as in OnEnable. It is
+            // skipped when nothing is stored (-1).
             if (vs > 0)
-                com.vector.VectorNative.invokeNative(102, "{\"category\":\"" + cid + "\",\"score\":" + vs + "}");
+                com.vector.VectorNative.invokeNative(102, "{\"category\":\"" + cid + "\",\"score\":\"" + Mathf.RoundToInt(vs * 10.0f) + "\"}");
 
             com.vector.VectorNative.invokeNative(105, "{" +
                 "    \"category\": \"" + cid + "\"," +

@@ -54,6 +54,9 @@ public class GamePanel : BasePanel
     {
         // This stops the next OnEnable from hiding the popup that was just placed.
         needShow = true;
+        // This too may be called before Awake while the panel is inactive.
+        if (game == null)
+            game = FindObjectOfType<Game>();
         Vector2 canvasSize = transform.GetComponentInParent<Canvas>().transform.GetComponent<RectTransform>().sizeDelta;
         var viewpoint = Camera.main.WorldToViewportPoint(worldPos);
 

@@ -23,6 +23,7 @@ public static class Utils
         Texture2D texture = new Texture2D((int)rect.width, (int)rect.height);
         texture.ReadPixels(rect, 0, 0);
         RenderTexture.active = null;
+        Object.Destroy(rt);
         return texture;
     }
 

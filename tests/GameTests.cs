@@ -154,6 +154,10 @@ public class GameTests
         Assert.Equal(1, Playing("newPoint"));
         Assert.True(scene.game.curHeight >= 5);
         Assert.Equal("10m", scene.game.line.GetComponentInChildren<TMPro.TextMeshPro>().text);
+
+        scene = new Scene(); // the panel has never been shown
+        scene.gamePanel.ShowAddNum(Vector3.zero, 12);
+        Assert.Equal("+12", scene.gamePanel.addSquare1.GetComponentInChildren<UnityEngine.UI.Text>().text);
     }
 
     [Fact]
@@ -303,7 +307,7 @@ public class GameTests
         scene.Run("leaderboard");
         Assert.True(StartPanel.isGameCenterLogin);
         Assert.Contains("native 128", sdk.ToString());
-        Assert.Contains("\"score\":2.5}", sdk.ToString());
+        Assert.Contains("\"score\":\"25\"}", sdk.ToString());
         Assert.Contains("native 105", sdk.ToString());
     }
 

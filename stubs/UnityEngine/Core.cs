@@ -44,10 +44,12 @@ namespace UnityEngine
             return go;
         }
 
-        // Done at the end of the frame.
-        public static void Destroy(GameObject obj)
+        // A game object goes at the end of the frame. A texture holds no native memory here, so
+        // dropping it is all there is to do.
+        public static void Destroy(Object obj)
         {
-            Engine.destroyed.Add(obj);
+            if (obj is GameObject go)
+                Engine.destroyed.Add(go);
         }
 
         public static T FindObjectOfType<T>() where T : Component
