@@ -137,10 +137,12 @@ public class GameTests
     public void Stack_LocksCaughtBlocks_CountsHeight_MovesCamera_PlaysHold()
     {
         Play();
-        CatchUntil(() => scene.Tower() == 3);
+        // Blocks may land side by side, so this goes on until the tower is more than two high.
+        CatchUntil(() => scene.game.curHeight > 1.4f);
         Assert.Equal(1, Playing("hold"));
-        Assert.Equal("3", scene.gamePanel.txtInSquareNum.text);
-        Assert.True(scene.game.curHeight > 1.4f);
+        Assert.Equal(scene.Tower().ToString(), scene.gamePanel.txtInSquareNum.text);
+        // Height is the top of the highest caught block.
+        Assert.Equal(Engine.Active<BoxCollider2D>().Where(c => c.transform.parent == scene.game.baseBlock.transform).Max(c => c.bounds.max.y), scene.game.curHeight);
         Assert.Equal(string.Format("{0:F1}m", scene.game.curHeight), scene.gamePanel.txtScore.text);
         Until(() => Camera.main.orthographicSize > 4, 3);
     }
