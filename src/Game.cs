@@ -23,7 +23,7 @@ public class Game : MonoBehaviour
     Vector2 targetPos;
     Vector3 camTargetPos;
     float camTargetSize;
-    float velocityf;
+    float camSizeVelocity;
 
     GameStatus status;
 
@@ -34,9 +34,9 @@ public class Game : MonoBehaviour
     float targetHeight; //目标高度
     int level;
 
-    Vector2 velocity2 = Vector2.zero;
-    Vector3 velocity3 = Vector3.zero;
-    Vector3 velocity32 = Vector3.zero;
+    Vector2 baseVelocity = Vector2.zero;
+    Vector3 lineVelocity = Vector3.zero;
+    Vector3 camVelocity = Vector3.zero;
 
     List<GameObject> useBlocks = new List<GameObject>();
     List<MoveBlock> moveBlocks = new List<MoveBlock>();
@@ -99,8 +99,8 @@ public class Game : MonoBehaviour
         StartCoroutine("CreateBlock");
 
         //设置边界
-        Vector3 maxPos = baseBlock.GetComponent<BoxCollider2D>().bounds.size;
-        offsetPos = new Vector2(-maxPos.x / 2 , maxPos.x / 2 );
+        Vector3 baseSize = baseBlock.GetComponent<BoxCollider2D>().bounds.size;
+        offsetPos = new Vector2(-baseSize.x / 2 , baseSize.x / 2 );
 
 
         VectorAds.invokeAds(110, "level");
@@ -147,8 +147,8 @@ public class Game : MonoBehaviour
         UpdateTheme();
 
         //设置边界
-        Vector3 maxPos = baseBlock.GetComponent<BoxCollider2D>().bounds.size;
-        offsetPos = new Vector2(-maxPos.x / 2, maxPos.x / 2);
+        Vector3 baseSize = baseBlock.GetComponent<BoxCollider2D>().bounds.size;
+        offsetPos = new Vector2(-baseSize.x / 2, baseSize.x / 2);
 
 
         curHeight = 0;
@@ -226,11 +226,11 @@ public class Game : MonoBehaviour
         if(level == 1)
             squareNum = 4;
 
-        int addVlaue = 10 + level;
-        addVlaue = addVlaue > 15 ? 15 : addVlaue;
-        squareNum += addVlaue;
+        int addValue = 10 + level;
+        addValue = addValue > 15 ? 15 : addValue;
+        squareNum += addValue;
         if(lockBlocks.Count > 0)
-            gamePanel.ShowAddNum(lockBlocks[lockBlocks.Count - 1].transform.position, addVlaue);
+            gamePanel.ShowAddNum(lockBlocks[lockBlocks.Count - 1].transform.position, addValue);
         FillMoveBlocks(squareNum);
 
         gamePanel.txtWaitSquareNum.text = squareNum.ToString();
@@ -278,9 +278,9 @@ public class Game : MonoBehaviour
     void UpdateCamPosition()
     {
         // Keeps 6 units of sky above the tower, and never less than 7 in total.
-        float heightV = curHeight + 6f;
-        heightV = heightV < 7 ? 7 : heightV;
-        float camSize = heightV;
+        float viewHeight = curHeight + 6f;
+        viewHeight = viewHeight < 7 ? 7 : viewHeight;
+        float camSize = viewHeight;
 
         // 防止手机模式发生黑边
         camSize /= 0.9f;
@@ -288,8 +288,8 @@ public class Game : MonoBehaviour
         Camera.main.ResetAspect();
         camTargetSize = camSize / 2;
         
-        // The view spans -0.1 to 0.9 of camSize, so the top edge lands at heightV. With curHeight
-        // 0: camSize 7.78, size 3.89, y 3.11, top at 7.
+        // The view spans -0.1 to 0.9 of camSize, so the top edge lands at viewHeight. With
+        // curHeight 0: camSize 7.78, size 3.89, y 3.11, top at 7.
         camTargetPos = new Vector3(0, camSize * 0.4f, -200);
     }
     /*
@@ -397,24 +397,24 @@ public class Game : MonoBehaviour
                 {
                     // Takes one value from the batch and removes it. Once the batch is empty, the
                     // choice is fully random.
-                    float pec1 = usePecs.Count <= 0 ? UnityEngine.Random.Range(0f, 1) : usePecs[UnityEngine.Random.Range(0, usePecs.Count)];
-                    usePecs.Remove(pec1);
-                    float halfH = camTargetSize * Camera.main.aspect;
+                    float pec = usePecs.Count <= 0 ? UnityEngine.Random.Range(0f, 1) : usePecs[UnityEngine.Random.Range(0, usePecs.Count)];
+                    usePecs.Remove(pec);
+                    float halfWidth = camTargetSize * Camera.main.aspect;
                     int index = useIndexs.Count <= 0 ? UnityEngine.Random.Range(0, useBlocks.Count) : useIndexs[UnityEngine.Random.Range(0, useIndexs.Count)];
                     useIndexs.Remove(index);
-                    GameObject moveBricks = Instantiate(useBlocks[index]);
-                    moveBricks.SetActive(true);
-                    // Spawn range keeps the whole block inside the view: with halfH 4 and index 2
-                    // (1.5 wide), x runs from -3.25 to 3.25.
-                    Vector2 newPos = new Vector2(-halfH + (index + 1) * BLOCK_SIZE / 2, halfH - (index + 1) * BLOCK_SIZE / 2);
-                    float posV = newPos.x + pec1 * (newPos.y - newPos.x);
+                    GameObject newBlock = Instantiate(useBlocks[index]);
+                    newBlock.SetActive(true);
+                    // Spawn range keeps the whole block inside the view: with halfWidth 4 and index
+                    // 2 (1.5 wide), x runs from -3.25 to 3.25.
+                    Vector2 rangeX = new Vector2(-halfWidth + (index + 1) * BLOCK_SIZE / 2, halfWidth - (index + 1) * BLOCK_SIZE / 2);
+                    float posX = rangeX.x + pec * (rangeX.y - rangeX.x);
                     // Camera y is 0.4 of camSize and the half height is 0.5, so the top edge sits
                     // at 0.9 × camSize = camTargetSize × 1.8; blocks appear on that edge.
-                    moveBricks.transform.position = new Vector3(posV, camTargetSize * 2 * 0.9f, 0);
-                    moveBricks.transform.localScale = useBlocks[index].transform.lossyScale;
-                    moveBricks.GetComponentInChildren<SpriteRenderer>().color = Res.upColor[curTheme];
+                    newBlock.transform.position = new Vector3(posX, camTargetSize * 2 * 0.9f, 0);
+                    newBlock.transform.localScale = useBlocks[index].transform.lossyScale;
+                    newBlock.GetComponentInChildren<SpriteRenderer>().color = Res.upColor[curTheme];
 
-                    moveBlocks.Add(moveBricks.GetComponent<MoveBlock>());
+                    moveBlocks.Add(newBlock.GetComponent<MoveBlock>());
                     squareNum--;
 
                     if (status == GameStatus.RUNNING)
@@ -423,7 +423,7 @@ public class Game : MonoBehaviour
                     }
                     else if (status == GameStatus.IDLE)
                     {
-                        targetPos = new Vector3(moveBricks.transform.position.x, 0);
+                        targetPos = new Vector3(newBlock.transform.position.x, 0);
                         UpdateTargetPos();
                     }
                 }
@@ -440,24 +440,23 @@ public class Game : MonoBehaviour
         // Touches move the base only during play.
         if (status != GameStatus.RUNNING)
             return;
-        Vector3 temp = Camera.main.ScreenToWorldPoint(touchPos);
-        targetPos.x = temp.x;
+        targetPos.x = Camera.main.ScreenToWorldPoint(touchPos).x;
 
         UpdateTargetPos();
     }
     //更新积木坐标
     private void UpdateTargetPos()
     {
-        float halfH = camTargetSize * Camera.main.aspect;
+        float halfWidth = camTargetSize * Camera.main.aspect;
         // offsetPos holds the tower's left and right extent from the base. The clamp keeps all of
-        // it on screen: halfH 3 and left -1 give a minimum x of -2.
-        if (targetPos.x <= -halfH - offsetPos.x)
+        // it on screen: halfWidth 3 and left -1 give a minimum x of -2.
+        if (targetPos.x <= -halfWidth - offsetPos.x)
         {
-            targetPos.x = -halfH - offsetPos.x;
+            targetPos.x = -halfWidth - offsetPos.x;
         }
-        else if (targetPos.x >= halfH - offsetPos.y)
+        else if (targetPos.x >= halfWidth - offsetPos.y)
         {
-            targetPos.x = halfH - offsetPos.y;
+            targetPos.x = halfWidth - offsetPos.y;
         }
     }
     void Update()
@@ -471,8 +470,7 @@ public class Game : MonoBehaviour
             UnityEngine.Random.InitState(Mathf.Abs(Guid.NewGuid().GetHashCode() )+ (int)(DateTime.Now.Ticks % 1000000 / 100));
         }
         // The base's top speed is one view height per second.
-        float time = camTargetSize * 2;
-        baseBlock.MovePosition(Vector2.SmoothDamp(baseBlock.position, targetPos, ref velocity2, 0.01f, time, Time.deltaTime));
+        baseBlock.MovePosition(Vector2.SmoothDamp(baseBlock.position, targetPos, ref baseVelocity, 0.01f, camTargetSize * 2, Time.deltaTime));
 
 
         touchBase.InvokeUpdate(Time.deltaTime);
@@ -482,13 +480,13 @@ public class Game : MonoBehaviour
             onInvokeUpdate(Time.deltaTime);
         }
         //摄像机尺寸
-        Camera.main.orthographicSize = Mathf.SmoothDamp(Camera.main.orthographicSize, camTargetSize, ref velocityf, 0.24f, 1000, Time.deltaTime);
+        Camera.main.orthographicSize = Mathf.SmoothDamp(Camera.main.orthographicSize, camTargetSize, ref camSizeVelocity, 0.24f, 1000, Time.deltaTime);
 
         //line 到指定位置
         if (line.activeSelf)
-            line.transform.position = Vector3.SmoothDamp(line.transform.position, new Vector3(-Camera.main.orthographicSize * Camera.main.aspect, targetHeight), ref velocity3, 0.24f, 100, Time.deltaTime);
+            line.transform.position = Vector3.SmoothDamp(line.transform.position, new Vector3(-Camera.main.orthographicSize * Camera.main.aspect, targetHeight), ref lineVelocity, 0.24f, 100, Time.deltaTime);
 
-        Camera.main.transform.position = Vector3.SmoothDamp(Camera.main.transform.position, camTargetPos, ref velocity32, 0.24f, 1000, Time.deltaTime);
+        Camera.main.transform.position = Vector3.SmoothDamp(Camera.main.transform.position, camTargetPos, ref camVelocity, 0.24f, 1000, Time.deltaTime);
 
     }
 
