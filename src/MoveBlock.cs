@@ -50,13 +50,12 @@ public class MoveBlock : MonoBehaviour
 
     public void BlockSelf()
     {
-        var height = game.curHeight;
-        var s = game.curHeight / 10f;
+        var maxDelay = game.curHeight / 10f;
         needRemove = true;
         // Delay is curHeight/10 scaled by how far below curHeight the block sits. With curHeight
         // 20 and y 5, that gives 2 - 0.25*2 = 1.5 seconds. At or above curHeight, or while
         // curHeight is 0, there is no positive delay, and the block is flung on the next update.
-        rmDelay = s - transform.position.y / game.curHeight * s;
+        rmDelay = maxDelay - transform.position.y / game.curHeight * maxDelay;
         if (!(rmDelay > 0))
             rmDelay = float.Epsilon;
     }
