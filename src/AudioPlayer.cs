@@ -8,9 +8,9 @@ public class AudioPlayer : MonoBehaviour
 	}
 	
     // 游戏音效
-    public void PlayAudio(string flip)
+    public void PlayAudio(string clip)
     {
         // The name must match an asset under music/uiSfx, otherwise the dictionary lookup throws.
-        AudioSystem.playEffect(flip);
+        AudioSystem.playEffect(clip);
     }
 }

@@ -44,8 +44,8 @@ public class AudioSystem : MonoBehaviour
         }
 
         // A missing key defaults to on. Any stored value other than exactly "true" reads as off.
-        isSound = Storage.ReadConfig("sound", "true").Equals("true") ? true : false;
-        isMusic = Storage.ReadConfig("music", "true").Equals("true") ? true : false;
+        isSound = Storage.ReadConfig("sound", "true").Equals("true");
+        isMusic = Storage.ReadConfig("music", "true").Equals("true");
     }
 
     public static void SwitchMusic(bool open)
@@ -79,7 +79,7 @@ public class AudioSystem : MonoBehaviour
             instance.musicAS.Stop();
     }
 
-    public static void PasueMusic()
+    public static void PauseMusic()
     {
         if (instance.musicAS == null)
             return;
@@ -128,9 +128,9 @@ public class AudioSystem : MonoBehaviour
     {
         if (isSound && instance != null)
         {
-            foreach (GameObject comp in instance.sfxs)
+            foreach (GameObject go in instance.sfxs)
             {
-                sfxCtrl sfxComp = comp.GetComponent<sfxCtrl>();
+                sfxCtrl sfxComp = go.GetComponent<sfxCtrl>();
                 sfxComp.PauseSfx();
             }
         }
@@ -140,9 +140,9 @@ public class AudioSystem : MonoBehaviour
     {
         if (isSound && instance != null)
         {
-            foreach (GameObject comp in instance.sfxs)
+            foreach (GameObject go in instance.sfxs)
             {
-                sfxCtrl sfxComp = comp.GetComponent<sfxCtrl>();
+                sfxCtrl sfxComp = go.GetComponent<sfxCtrl>();
                 sfxComp.ResumeSfx();
             }
         }

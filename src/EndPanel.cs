@@ -92,24 +92,23 @@ public class EndPanel : BasePanel
 
     IEnumerator UploadEventCount()
     {
-        float score = game.curHeight;
         com.vector.VectorAds.invokeAds(114, "{" +
                    "    \"event\": \"score\"," +
-                   "\"num\": \"" + Mathf.FloorToInt(score) + "\"" +
+                   "\"num\": \"" + Mathf.FloorToInt(game.curHeight) + "\"" +
                    "}");
         // One frame passes between native calls. Achievements cover 10, 50, 100 and 200 m.
         yield return new WaitForEndOfFrame();
-        UnlockArchive(10);
+        UnlockAchievement(10);
         yield return new WaitForEndOfFrame();
-        UnlockArchive(50);
+        UnlockAchievement(50);
         yield return new WaitForEndOfFrame();
-        UnlockArchive(100);
+        UnlockAchievement(100);
         yield return new WaitForEndOfFrame();
-        UnlockArchive(200);
+        UnlockAchievement(200);
         yield return new WaitForEndOfFrame();
     }
 
-    private void UnlockArchive(int meter)
+    private void UnlockAchievement(int meter)
     {
         // Every threshold reached is sent, so a height of 57 m unlocks both 10m and 50m.
         if (game.curHeight >= meter)
@@ -212,7 +211,7 @@ public class EndPanel : BasePanel
         if (Storage.ReadConfig("noAds", "0") != "1")
         {
             // Music is paused for the video and resumed in InvokeAdsCallback.
-            AudioSystem.PasueMusic();
+            AudioSystem.PauseMusic();
             com.vector.VectorAds.invokeAds(107, string.Empty);
         }
         else
@@ -265,11 +264,11 @@ public class EndPanel : BasePanel
             string cid = EndPanel.AndroidLeaderboard;
             if (Application.platform == RuntimePlatform.IPhonePlayer)
                 cid = EndPanel.iOSLeaderboard;
-            float vs = float.Parse(Storage.ReadConfig(EndPanel.iOSLeaderboard, "-1.0"));
+            float storedBest = float.Parse(Storage.ReadConfig(EndPanel.iOSLeaderboard, "-1.0"));
             // The stored best is sent again before the board opens, in tenths as in OnEnable. It is
             // skipped when nothing is stored (-1).
-            if (vs > 0)
-                com.vector.VectorNative.invokeNative(102, "{\"category\":\"" + cid + "\",\"score\":\"" + Mathf.RoundToInt(vs * 10.0f) + "\"}");
+            if (storedBest > 0)
+                com.vector.VectorNative.invokeNative(102, "{\"category\":\"" + cid + "\",\"score\":\"" + Mathf.RoundToInt(storedBest * 10.0f) + "\"}");
 
             com.vector.VectorNative.invokeNative(105, "{" +
                 "    \"category\": \"" + cid + "\"," +
